@@ -67,6 +67,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ReturnsUsedCountOnlyOnTheirMap()
+        {
+            BlockManager.Instance = new BlockManager { _seed = 1 };
+            TeleporterUpgrade.SetUsed(1);
+            Assert.Equal(1, TeleporterUpgrade.Used);
+            BlockManager.Instance._seed = 2;
+            Assert.Equal(0, TeleporterUpgrade.Used);
+        }
+
+        [Fact]
         public void NamePatchLeavesOtherTypesAndFailuresToTheGame()
         {
             UpgradePlugin.Upgrade = Upgrade;
