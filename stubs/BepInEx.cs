@@ -43,7 +43,7 @@ namespace BepInEx.Configuration
         public T Value { get; set; }
     }
 
-    /// <summary>"[Section]", "## description" and "Key = Value" lines.</summary>
+    /// <summary>"[Section]", "## description" and "Key = Value" lines; the values bound are enums.</summary>
     public class ConfigFile
     {
         private readonly string _path;
@@ -62,8 +62,7 @@ namespace BepInEx.Configuration
                     if (text.StartsWith("["))
                         current = text.Trim('[', ']');
                     else if (current == section && text.Split('=')[0].Trim() == key)
-                        entry.Value = (T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), text.Split('=')[1].Trim())
-                            : Convert.ChangeType(text.Split('=')[1].Trim(), typeof(T)));
+                        entry.Value = (T)Enum.Parse(typeof(T), text.Substring(text.IndexOf('=') + 1).Trim());
                 }
             _written.Add($"[{section}]\n\n## {description}\n# Default value: {defaultValue}\n{key} = {entry.Value}\n");
             Directory.CreateDirectory(Path.GetDirectoryName(_path));

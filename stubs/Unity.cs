@@ -64,7 +64,10 @@ namespace UnityEngine
                 _values = new Dictionary<string, int>();
                 if (System.IO.File.Exists(File))
                     foreach (string line in System.IO.File.ReadAllLines(File))
-                        _values[line.Substring(0, line.LastIndexOf('='))] = int.Parse(line.Substring(line.LastIndexOf('=') + 1));
+                    {
+                        int split = line.LastIndexOf('=');
+                        _values[line.Substring(0, split)] = int.Parse(line.Substring(split + 1));
+                    }
                 return _values;
             }
         }
