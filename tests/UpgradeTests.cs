@@ -15,6 +15,10 @@ namespace Tests
 
         private static int Count(string output, string text) => Regex.Matches(output, Regex.Escape(text)).Count;
 
+        /// <summary>The pattern's first group in each match, in order, separated by spaces.</summary>
+        private static string Sequence(string output, string pattern) =>
+            string.Join(" ", Regex.Matches(output, pattern).Select(m => m.Groups[1].Value));
+
         [Theory] // T1, R1: a second Load does not append the upgrade again.
         [InlineData(Teleporter, "Téléporteur", "sct.upgrade.teleporter", "T", "TELEPORTER MK1")]
         [InlineData(Reroll, "Relance", "sct.upgrade.reroll", "R", "REROLL MK1")]
@@ -61,8 +65,7 @@ namespace Tests
         public void ReturnsAreCountedPerRun()
         {
             string output = Run(Both, "tier 209 2;start 1;move 5 5;press T;move 5 5;save;start;move 5 5;end;start 2;move 5 5");
-            var left = Regex.Matches(output, @"surface \((\d)\)").Select(m => m.Groups[1].Value);
-            Assert.Equal("2 1 1 1 2", string.Join(" ", left));
+            Assert.Equal("2 1 1 1 2", Sequence(output, @"surface \((\d)\)"));
         }
 
         [Fact] // R2
@@ -78,8 +81,7 @@ namespace Tests
         public void RerollHintCountsPerRun()
         {
             string output = Run(Both, "tier 205 2;start 1;perks;press R;close;save;start;perks;close;end;start 2;perks;close");
-            var left = Regex.Matches(output, @"Box 460,650,360,36 ""\[R\] Reroll choices \((\d) left\)""").Select(m => m.Groups[1].Value);
-            Assert.Equal("2 1 1 2", string.Join(" ", left));
+            Assert.Equal("2 1 1 2", Sequence(output, @"Box 460,650,360,36 ""\[R\] Reroll choices \((\d) left\)"""));
         }
 
         [Fact] // C1
