@@ -20,6 +20,19 @@ namespace Tests
             draw();
         }
 
+        private static void Disabled(Action act)
+        {
+            GUI.enabled = false;
+            try
+            {
+                act();
+            }
+            finally
+            {
+                GUI.enabled = true;
+            }
+        }
+
         [Fact] // L1
         public void ExampleControlsShowTheirValues()
         {
@@ -90,17 +103,9 @@ namespace Tests
             Assert.Equal(0, tab);
             On(EventType.MouseDown, 112, 40, draw);
             Assert.Equal(1, tab);
-            GUI.enabled = false;
-            try
-            {
-                On(EventType.MouseDown, 20, 20, draw);
-                Assert.False(first);
-                Assert.Equal(EventType.MouseDown, Event.current.type);
-            }
-            finally
-            {
-                GUI.enabled = true;
-            }
+            Disabled(() => On(EventType.MouseDown, 20, 20, draw));
+            Assert.False(first);
+            Assert.Equal(EventType.MouseDown, Event.current.type);
         }
 
         [Fact]
@@ -112,6 +117,7 @@ namespace Tests
                 _ui.Begin(new Rect(0, 0, 200, 400), 104);
                 value = _ui.Slider(value, 0, 10);
             };
+            Disabled(() => On(EventType.MouseDown, 50, 10, draw));
             On(EventType.MouseDrag, 100, 10, draw);
             Assert.Equal(0, value);
             On(EventType.MouseDown, 50, 10, draw);
@@ -132,6 +138,7 @@ namespace Tests
                 _ui.Begin(new Rect(0, 0, 200, 400), 105);
                 text = _ui.TextField(text, 3);
             };
+            Disabled(() => On(EventType.MouseDown, 10, 10, draw));
             On(EventType.KeyDown, 0, 0, draw, character: 'a');
             Assert.Equal("", text);
             On(EventType.MouseDown, 10, 10, draw);

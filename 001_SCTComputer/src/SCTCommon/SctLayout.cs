@@ -292,10 +292,10 @@ namespace SCTCommon
             }
 
             Event e = Event.current;
-            if (e.type == EventType.MouseDown && SctGui.Contains(row, e.mousePosition))
+            if (GUI.enabled && e.type == EventType.MouseDown && SctGui.Contains(row, e.mousePosition))
             {
-                // Only one slider is active at a time, by key; pressing anywhere in its row grabs
-                // it.
+                // Only one slider is active at a time, by key; while the GUI is enabled, pressing
+                // anywhere in its row grabs it.
                 _activeSlider = id;
                 SctGui.Use(e);
             }
@@ -325,7 +325,7 @@ namespace SCTCommon
             Event e = Event.current;
             if (e.type == EventType.MouseDown)
             {
-                if (SctGui.Contains(rect, e.mousePosition))
+                if (GUI.enabled && SctGui.Contains(rect, e.mousePosition))
                 {
                     _focusedField = id;
                     focused = true;
@@ -333,15 +333,15 @@ namespace SCTCommon
                 }
                 else if (focused)
                 {
-                    // Clicking outside drops focus without consuming the click, so the control
-                    // underneath still gets it.
+                    // Clicking outside, or anywhere while the GUI is disabled, drops focus without
+                    // consuming the click, so the control underneath still gets it.
                     _focusedField = null;
                     focused = false;
                 }
             }
 
             value = value ?? "";
-            if (focused && e.type == EventType.KeyDown)
+            if (focused && GUI.enabled && e.type == EventType.KeyDown)
             {
                 if (e.keyCode == KeyCode.Backspace)
                 {
