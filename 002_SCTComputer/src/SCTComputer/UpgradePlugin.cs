@@ -35,10 +35,9 @@ public abstract class UpgradePlugin : BasePlugin
         // Upgrade and _instance are static, so only one upgrade per loaded assembly is tracked.
         Upgrade = CreateUpgrade();
 
-        int existing = SCTCommon.Il2CppUpgradeList.IndexOf(Upgrade.Type);
         // Appending only when the type is absent keeps a reload from adding a duplicate entry to
         // the game's list.
-        if (existing < 0)
+        if (SCTCommon.Il2CppUpgradeList.IndexOf(Upgrade.Type) < 0)
         {
             if (!SCTCommon.Il2CppUpgradeList.Append(Upgrade.Type, Upgrade.Values, Upgrade.Costs, Upgrade.AvailableTiers))
             {
